@@ -1,0 +1,9 @@
+namespace MaPSetup.CodeBehind.Classes
+{
+    /// <summary>
+    /// Internal class declared with no members.
+    /// </summary>
+    class AsOldMethods
+    {
+    }
+}

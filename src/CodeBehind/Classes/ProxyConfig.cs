@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Net;
+using Microsoft.Win32;
+using MaPSetup.CodeBehind.Enums;
+
+namespace MaPSetup.CodeBehind.Classes
+{
+    public static class ProxyConfig
+    {
+        public static Uri uri;
+        public static bool requiresAuthentication = false;
+        public static String username;
+        public static String password;
+
+        public static bool ToTest(out String error)
+        {
+            bool result;
+            error = "";
+            try
+            {
+                const string testFile = "MAPSETUPLIST.TXT";
+                try
+                {
+                    WebClient wc1 = new WebClient();
+                    string testUrl1 = Path.Combine(@"https://download.alridor.example/download/", testFile);
+                    string destination = Path.Combine(Program.tempdir, testFile);
+                    var wpadress = new WebProxy(uri);
+                    if (requiresAuthentication)
+                    {
+                        wpadress.Credentials = new NetworkCredential(username, password);
+                    }
+                    wc1.Proxy = wpadress;
+                    wc1.DownloadFile(new Uri(testUrl1), destination);
+                    result = true;
+                }
+                catch (Exception e)
+                {
+                    error += e.Message + "\r\n";
+                    while (e.InnerException != null)
+                    {
+                        error += e.InnerException.Message + "\r\n";
+                        e = e.InnerException;
+                    }
+                    error += "\r\n";
+                    result = false;
+                }
+
+                if (result == false)
+                {
+                    try
+                    {
+                        WebClient wc2 = new WebClient();
+                        string testUrl2 = Path.Combine(KsDownload.WebIpUrl, testFile);
+                        string destination = Path.Combine(Program.tempdir, testFile);
+                        var wpadress = new WebProxy(uri);
+                        if (requiresAuthentication)
+                        {
+                            wpadress.Credentials = new NetworkCredential(username, password);
+                        }
+                        wc2.Proxy = wpadress;
+                        wc2.DownloadFile(new Uri(testUrl2), destination);
+                        result = true;
+                    }
+                    catch (Exception e)
+                    {
+                        error += e.Message + "\r\n";
+                        while (e.InnerException != null)
+                        {
+                            error += e.InnerException.Message + "\r\n";
+                            e = e.InnerException;
+                        }
+                        error += "\r\n";
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                result = false;
+                error += e.Message + "\r\n";
+                while (e.InnerException != null)
+                {
+                    error += e.InnerException.Message + "\r\n";
+                    e = e.InnerException;
+                }
+                error += "\r\n";
+                MpsGlobals.Error(e);
+            }
+
+            return result;
+        }
+
+        public static bool Make()
+        {
+            try
+            {
+                var rk_pom = Registry.LocalMachine;
+                var s_pom = "SOFTWARE";
+
+                string pr_pom = null;
+
+                s_pom += "/AlriDor";
+                s_pom += "/MaP Setup";
+
+                // ** Proxy Ukl **
+                pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PUR");
+
+                var uriString = Encryptor.Code(cutClean(pr_pom), false, 0);
+                uri = new Uri(uriString);
+
+                // ** Proxy Pou **
+                pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PA");
+
+                var requiresAuthenticationStr = Encryptor.Code(cutClean(pr_pom), false, 0);
+                switch (requiresAuthenticationStr)
+                {
+                    case "0":
+                        requiresAuthentication = false;
+                        break;
+                    case "1":
+                        requiresAuthentication = true;
+                        break;
+                    default:
+                        return false;
+                }
+
+                if (requiresAuthentication)
+                {
+                    // ** Username **
+                    pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PUN");
+
+                    username = Encryptor.Code(cutClean(pr_pom), false, 0);
+
+                    // ** Password **
+                    pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PPW");
+
+                    password = Encryptor.Code(cutClean(pr_pom), false, 0);
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MpsGlobals.Error(ex);
+                return false;
+            }
+        }
+
+        private static String cutClean(String x)
+        {
+            int xLength = x.Length;
+            String pom1 = x.Substring(3, xLength - 6);
+            return pom1;
+        }
+    }
+}
