@@ -430,7 +430,7 @@ namespace MaPSetup
         }
         else
         {
-          if (MpsGlobals.akce == EAkce.Vse && (MpsGlobals.isTk || MpsGlobals.isWk || MpsGlobals.isAs))
+          if (MpsGlobals.akce == EAkce.Neurcena && (MpsGlobals.isTk || MpsGlobals.isWk || MpsGlobals.isAs))
           {/*původní neaktuální MaPSetup*/
               _run = new GUI.General.Form2();
             if (MpsGlobals.toEnd) return;

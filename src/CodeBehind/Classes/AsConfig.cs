@@ -136,13 +136,13 @@ namespace MaPSetup.CodeBehind.Classes
 
         /// <summary>
         /// path is the instance folder. For example, "C:\AS\Inst1" gives Path "C:\AS" and Name
-        /// "Inst1". The path must contain a backslash, otherwise Substring throws. A trailing
-        /// backslash leaves Name empty.
+        /// "Inst1". The path must contain a directory separator, otherwise Substring throws. A
+        /// trailing separator leaves Name empty.
         /// </summary>
         public void Load(string path)
         {
-            Path = path.Substring(0, path.LastIndexOf("\\"));  //před koncem
-            Name = path.Substring(path.LastIndexOf("\\") + 1);
+            Path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));  //před koncem
+            Name = path.Substring(path.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
           
             // An instance found on disk is treated as an update by default.
             Akce = EAkce.Aktualizace;

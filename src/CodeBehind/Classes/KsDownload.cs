@@ -11,7 +11,7 @@ namespace MaPSetup.CodeBehind.Classes
 {
     public class KsDownload
     {
-        public const string WebBaseUrl = "https://download.vendor.example/download/";
+        public static string WebBaseUrl => Environment.GetEnvironmentVariable("MAPSETUP_WEB_URL") ?? "https://download.vendor.example/download/";
 
         public static string WebIpUrl
         {
@@ -48,7 +48,7 @@ namespace MaPSetup.CodeBehind.Classes
                 MaPSetupLog.Write("Chyba při zjišťování IP adresy serveru download.vendor.example", ex);
             }
 
-            if (ip == "") ip = "203.0.113.10";
+            if (ip == "") ip = Environment.GetEnvironmentVariable("MAPSETUP_KS_IP") ?? "203.0.113.10";
 
             return ip;
         }
@@ -102,7 +102,7 @@ namespace MaPSetup.CodeBehind.Classes
 
                 foreach (FileInfo fileInfo in dirInfo.GetFiles())
                 {
-                    MatchCollection mc = Regex.Matches(fileInfo.FullName, (@"(.*\\)(.*\.zip)"), RegexOptions.IgnoreCase);
+                    MatchCollection mc = Regex.Matches(fileInfo.FullName, (@"(.*[\\/])(.*\.zip)"), RegexOptions.IgnoreCase);
 
                     foreach (Match match in mc)
                     {
@@ -217,9 +217,8 @@ namespace MaPSetup.CodeBehind.Classes
 
                 switch (MpsGlobals.akce)
                 {
-                    case EAkce.instalovat:
-                    case EAkce.aktualizovat:
-                    case EAkce.update:
+                    case EAkce.Instalace:
+                    case EAkce.Aktualizace:
                         verze = GetNewestOrRequestedVersionByIc(icKlienta);
                         break;
                     default:

@@ -44,7 +44,7 @@ namespace MaPSetup.CodeBehind.Classes
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show("Nastala chyba '" + ex.Message + "' při pokusu o logování v metodě MaPSetupLog.Write().", "CHYBA", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    System.Windows.Forms.MessageBox.Show("Nastala chyba '" + ex.Message + "' při pokusu o logování v metodě MaPSetupLog.Write().", "CHYBA", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
             }
         }

@@ -1,4 +1,3 @@
-using MaPSetup.CodeBehind.Constants;
 using MaPSetup.CodeBehind.Enums;
 using MaPSetup.GUI.Base;
 using MaPSetup.GUI.General;
@@ -33,7 +32,7 @@ namespace MaPSetup.CodeBehind.Classes
         public static bool isTk = false;
         public static bool isWk = false;
         public static bool isAs = false;
-        public static EAkce akce = EAkce.Undefined;
+        public static EAkce akce = EAkce.Neurcena;
         public static FormAs3Expert formAs3Expert;
         public static FormWk3 formWk3;
         public static Form4 form4;

@@ -23,7 +23,7 @@ namespace MaPSetup.CodeBehind.Classes
                 try
                 {
                     WebClient wc1 = new WebClient();
-                    string testUrl1 = Path.Combine(@"https://download.alridor.example/download/", testFile);
+                    string testUrl1 = Path.Combine(KsDownload.WebBaseUrl, testFile);
                     string destination = Path.Combine(Program.tempdir, testFile);
                     var wpadress = new WebProxy(uri);
                     if (requiresAuthentication)

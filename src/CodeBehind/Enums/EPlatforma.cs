@@ -1,10 +1,26 @@
 namespace MaPSetup.CodeBehind.Enums
 {
+    /// <summary>
+    /// Výčet platformami DB serveru
+    /// </summary>    
     public enum EPlatforma
     {
-        Informix,
+        /// <summary>
+        /// Microsoft SQL Server
+        /// </summary>
         MicrosoftSql,
+        /// <summary>
+        /// Oracle
+        /// </summary>
         Oracle,
+        /// <summary>
+        /// Informix
+        /// </summary>
+        Informix,
+        /// <summary>
+        /// ODBC
+        /// </summary>
+        ODBC
     }
 
     public static class Extend

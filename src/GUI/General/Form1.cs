@@ -45,7 +45,7 @@ namespace MaPSetup.GUI.General
 
     private void Form1_Shown(object sender, EventArgs e)
     {
-      lblInfoAktualizace.Text = @"Zjištuji nové verze z https://download.dodavatel.example/download/";
+      lblInfoAktualizace.Text = @"Zjištuji nové verze z " + KsDownload.WebBaseUrl;
       // DoEvents lets the status label repaint before GetZipFilenames blocks the UI thread.
       // Without it, the message would not appear until the check finished.
       Application.DoEvents();
