@@ -38,7 +38,7 @@ namespace MaPSetup.CodeBehind.Classes
             string[] sk = key.GetSubKeyNames();
             foreach (string s in sk)
             {
-                if (s.Equals("ASServer"))
+                if (s.Equals("ASServer", StringComparison.OrdinalIgnoreCase))
                 {
                     lst.Add(s);
                 }
@@ -46,8 +46,9 @@ namespace MaPSetup.CodeBehind.Classes
                 {
                     short lastPart;
                     // The suffix must parse as a short. "ASServer2" matches, while "ASServerNew"
-                    // and "ASServer70000" do not. The comparison is case-sensitive.
-                    if (s.StartsWith("ASServer") && short.TryParse(s.Substring(8), out lastPart))
+                    // and "ASServer70000" do not. Case is ignored, as service names are, since
+                    // Mono's registry gives key names in lower case.
+                    if (s.StartsWith("ASServer", StringComparison.OrdinalIgnoreCase) && short.TryParse(s.Substring(8), out lastPart))
                     {
                         lst.Add(s);
                     }
