@@ -250,7 +250,7 @@ namespace MaPSetup.CodeBehind.Classes
                         else
                         {
                             int desD = alg[(int)desA - 1].IndexOf(desC);
-                            if (desD > 0)
+                            if (desD >= 0)
                             {
                                 desC = alg[0].ToCharArray(desD, 1)[0];
                             }
