@@ -17,7 +17,7 @@ trap 'kill $server' EXIT
 
 mkdir -p /SysWOW64
 cp "$root/stubs/ODBCAD32/bin/Debug/net48/ODBCAD32.exe" /SysWOW64/ODBCAD32.EXE
-export PATH="$root/stubs/bin:$PATH" MONO_IOMAP=all MONO_PATH="$out"
+export PATH="$root/stubs/path:$PATH" MONO_IOMAP=all MONO_PATH="$out"
 export MAPSETUP_WEB_URL="http://127.0.0.1:$port/download/" MAPSETUP_KS_IP=127.0.0.1
 export windir="${windir:-/var/lib/mapsetup/windows}"
 sc > /dev/null # Windows always has the services key that AsInstalace reads

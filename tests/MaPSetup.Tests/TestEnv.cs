@@ -45,7 +45,7 @@ namespace MaPSetup.Tests
             Environment.SetEnvironmentVariable("MAPSETUP_WEB_URL", ServerUrl.Value);
             string path = Environment.GetEnvironmentVariable("PATH");
             if (!path.Contains("stubs"))
-                Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "bin") + Path.PathSeparator + path);
+                Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "path") + Path.PathSeparator + path);
             foreach (string file in Directory.GetFiles(Packages)) File.Delete(file);
         }
 
