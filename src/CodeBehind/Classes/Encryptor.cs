@@ -123,7 +123,7 @@ namespace MaPSetup.CodeBehind.Classes
                     li_3poz = li_2poz + Convert.ToInt32(Math.Truncate(li_1poz * i * 0.71));  // Tlaceni na dec. misto
                     li_3poz = (li_3poz % 11) + 1;
                     c = as_text.Substring(i - 1, 1);
-                    li_datalen = ls_text[li_3poz - 1].IndexOf(c) + 1;
+                    li_datalen = ls_text[li_3poz - 1].IndexOf(c, StringComparison.Ordinal) + 1; // ordinal: Mono's culture compare finds "s" in "ß"
                     c = text1.Substring(li_datalen - 1, 1);
                     ls_rslt = ls_rslt + c;
                 }
