@@ -8,7 +8,7 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 packages=$(cd "$1" && pwd)
 shift
 out="$root/src/bin/Debug/net48"
-[ -f "$out/MaPSetup.exe" ] || dotnet build "$root/MaPSetup.slnx"
+[ -f "$out/MaPSetup.exe" ] && [ -f "$root/stubs/ODBCAD32/bin/Debug/net48/ODBCAD32.exe" ] || dotnet build "$root/MaPSetup.slnx"
 
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 python3 "$root/stubs/download-server/server.py" "$packages" "$port" &
