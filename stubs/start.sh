@@ -3,6 +3,7 @@
 # serving the folder PACKAGES, sc and regsvr32 on PATH, the ODBC administrator at the path that
 # the DB dialog starts, and an Xvfb that outlives the first instance when there is no display.
 # Usage: stubs/start.sh PACKAGES [switches of MaPSetup]
+# MAPSETUP_HOST names the download server in the URL (default 127.0.0.1; a proxy skips loopback).
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 packages=$(cd "$1" && pwd)
@@ -18,11 +19,11 @@ trap 'kill $server' EXIT
 mkdir -p /SysWOW64
 cp "$root/stubs/ODBCAD32/bin/Debug/net48/ODBCAD32.exe" /SysWOW64/ODBCAD32.EXE
 export PATH="$root/stubs/path:$PATH" MONO_IOMAP=all MONO_PATH="$out"
-export MAPSETUP_WEB_URL="http://127.0.0.1:$port/download/" MAPSETUP_KS_IP=127.0.0.1
+export MAPSETUP_WEB_URL="http://${MAPSETUP_HOST:-127.0.0.1}:$port/download/" MAPSETUP_KS_IP=127.0.0.1
 export windir="${windir:-/var/lib/mapsetup/windows}"
 sc > /dev/null # Windows always has the services key that AsInstalace reads
 if [ -z "$DISPLAY" ]; then
-  Xvfb :77 -screen 0 1280x1024x24 -noreset &
+  [ -e /tmp/.X11-unix/X77 ] || Xvfb :77 -screen 0 1280x1024x24 -noreset &
   export DISPLAY=:77
   sleep 1
 fi

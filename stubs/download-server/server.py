@@ -3,7 +3,7 @@
 
 Serves on 127.0.0.1 at /download/ an index of FOLDER, one table row a line in the shape that
 KsDownload reads (name, size, modification time as yyyy-MM-dd HH:mm), and each file of FOLDER
-under /download/NAME; anything else is 404.
+under /download/NAME; anything else is 404. It ends with the process that started it.
 
     python3 server.py FOLDER PORT
 """
@@ -12,6 +12,8 @@ import html
 import http.server
 import os
 import sys
+import threading
+import time
 import urllib.parse
 
 
@@ -52,6 +54,13 @@ class Handler(http.server.BaseHTTPRequestHandler):
         self.wfile.write(body)
 
 
+def exit_with_parent(parent):
+    while os.getppid() == parent:
+        time.sleep(1)
+    os._exit(0)
+
+
 if __name__ == "__main__":
+    threading.Thread(target=exit_with_parent, args=(os.getppid(),), daemon=True).start()
     Handler.folder = sys.argv[1]
     http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[2])), Handler).serve_forever()
