@@ -26,8 +26,8 @@ namespace MaPSetup.CodeBehind.Enums
     public static class Extend
     {
         /// <summary>
-        /// Display name for each platform; a value outside the three declared members yields an
-        /// empty string.
+        /// Display name for each platform; ODBC, which has none here, and a value outside the
+        /// declared members yield an empty string.
         /// </summary>
         public static string PlatformToString(this EPlatforma p_platform)
         {
