@@ -55,6 +55,7 @@ namespace MaPSetup
         foreach (string dir in dirs)
         {
           DeleteDirectory(dir, upperVyjimky);
+          if (Directory.Exists(dir)) nemazractable = true;
         }
 
         if (!nemazractable)

@@ -87,9 +87,7 @@ namespace MaPSetup
 
         pathOfMapSetup = Path.GetDirectoryName(Application.ExecutablePath);
         MpsGlobals.isInApp = pathOfMapSetup != null && pathOfMapSetup.ToUpper() != tempdir.ToUpper();
-#pragma warning disable CS0618 // Typ nebo člen je zastaralý
-        ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; //jinak to nefugnuje
-#pragma warning restore CS0618 // Typ nebo člen je zastaralý
+        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12; //jinak to nefugnuje
         if (MpsGlobals.isInApp.Value)
         {
           GetParams(p_args);
@@ -248,6 +246,7 @@ namespace MaPSetup
                 catch (Exception ex)
                 {
                   MpsGlobals.Error("Při rozbalování souboru " + zipFilenamesMaPSetups[0] + " došlo k chybě", ex);
+                  stahnuto = false;
                 }
               }
             }

@@ -64,11 +64,12 @@ namespace MaPSetup.Tests
         }
 
         [Fact]
-        public void A_malformed_MAPSETUPLIST_is_reported()
+        public void A_line_without_a_tab_is_skipped_and_an_empty_MAPSETUPLIST_is_reported()
         {
-            string output = Console(() => Assert.False(KsDownload.ParseMapSetupListTXT2VerzeICO("10100 ALL")));
+            Assert.True(KsDownload.ParseMapSetupListTXT2VerzeICO("10100 ALL\n10050\n10000\tALL"));
+            Assert.Equal("10000", KsDownload.GetNewestVersionByIc("12345678"));
+            string output = Console(() => Assert.False(KsDownload.ParseMapSetupListTXT2VerzeICO(" ")));
             Assert.Contains("MAPSETUPLIST.TXT", output);
-            Assert.False(KsDownload.ParseMapSetupListTXT2VerzeICO(" "));
         }
 
         [Fact]

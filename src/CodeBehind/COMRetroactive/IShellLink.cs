@@ -20,7 +20,7 @@ namespace MaPSetup.CodeBehind.COMRetroactive
         /// 260; a larger count lets the native side write past the buffer.
         /// </summary>
         void GetPath([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr), System.Runtime.InteropServices.Out()] System.Text.StringBuilder p_psz_file, int p_cch_max_path,
-          out IntPtr p_pfd, int p_f_flags);
+          IntPtr p_pfd, int p_f_flags);
 
         void GetIDList(out IntPtr p_ppidl);
 

@@ -63,7 +63,7 @@ namespace MaPSetup.CodeBehind.Classes
                         if(ln.Length>=1)
                             key=ln[0];
                         if (ln.Length >= 2)
-                            val = line.Replace(ln[0] + ":", "").Trim();
+                            val = line.Substring(ln[0].Length + 1).Trim();
                         if (!String.IsNullOrWhiteSpace(key))
                         {
                             key=key.ToUpper();
@@ -84,7 +84,7 @@ namespace MaPSetup.CodeBehind.Classes
 
         /// <summary>
         /// Rewrites the file without every line that starts with "par:", then appends "par: val"
-        /// unless val is null. The match is case-sensitive, while LoadAll uppercases keys. INFO.TXT
+        /// unless val is null. The match ignores case, as LoadAll uppercases keys. INFO.TXT
         /// is never written. Returns false for an unknown product or an IO error.
         /// </summary>
         public static bool SaveToDisk(EProdukt produkt, string par, string val)
@@ -120,7 +120,7 @@ namespace MaPSetup.CodeBehind.Classes
                 string[] lines = File.ReadAllLines(filename);
                 foreach (string line in lines)
                 {
-                    if (!line.StartsWith(par + ":"))
+                    if (!line.StartsWith(par + ":", StringComparison.OrdinalIgnoreCase))
                         sb = sb.AppendLine(line);
                 }
 

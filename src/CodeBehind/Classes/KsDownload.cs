@@ -66,6 +66,7 @@ namespace MaPSetup.CodeBehind.Classes
                 foreach (var line in lines)
                 {
                     string[] values = line.Split(new[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (values.Length < 2) continue; // a line without a tab releases the version to no IČO
 
                     var prirazeneVerze = new PrirazeneVerze() { Verze = values[0] };
 
@@ -467,7 +468,7 @@ namespace MaPSetup.CodeBehind.Classes
             long written_to_file;
             int requestNum = 0;
 
-            while (contentLength == 0 || downloaded < contentLength)
+            while (requestNum == 0 || downloaded < contentLength)
             {
                 HttpWebRequest httpRequest;
                 httpRequest = (HttpWebRequest)WebRequest.Create(remoteUri);
@@ -494,33 +495,33 @@ namespace MaPSetup.CodeBehind.Classes
                     Console.WriteLine("Try to get range of file from {0} bytes", downloaded);
                 }
 
-                // Get a response
-                var httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                Console.WriteLine("=============== Request #{0} ==================", ++requestNum);
-                // Display some response parameters
-                if (httpResponse.Headers.Count > 0)
-                {
-                    if (httpResponse.Headers.AllKeys.Contains("Content-Length"))
-                    {
-                        Console.WriteLine("Content-Length: {0}", httpResponse.Headers["Content-Length"]);
-                    }
-                    if (httpResponse.Headers.AllKeys.Contains("Content-Range"))
-                    {
-                        Console.WriteLine("Content-Range: {0}", httpResponse.Headers["Content-Range"]);
-                    }
-                }
-
-                // We set total length only once. On next request it may varies
-                if (httpResponse.ContentLength > contentLength)
-                    contentLength = httpResponse.ContentLength;
-
-                var responseStream = httpResponse.GetResponseStream();
-
-                written_to_file = 0;
-
-                // Open local file as append, to save earlier transferred data
                 try
                 {
+                    // Get a response
+                    var httpResponse = (HttpWebResponse)httpRequest.GetResponse();
+                    Console.WriteLine("=============== Request #{0} ==================", ++requestNum);
+                    // Display some response parameters
+                    if (httpResponse.Headers.Count > 0)
+                    {
+                        if (httpResponse.Headers.AllKeys.Contains("Content-Length"))
+                        {
+                            Console.WriteLine("Content-Length: {0}", httpResponse.Headers["Content-Length"]);
+                        }
+                        if (httpResponse.Headers.AllKeys.Contains("Content-Range"))
+                        {
+                            Console.WriteLine("Content-Range: {0}", httpResponse.Headers["Content-Range"]);
+                        }
+                    }
+
+                    // We set total length only once. On next request it may varies
+                    if (httpResponse.ContentLength > contentLength)
+                        contentLength = httpResponse.ContentLength;
+
+                    var responseStream = httpResponse.GetResponseStream();
+
+                    written_to_file = 0;
+
+                    // Open local file as append, to save earlier transferred data
                     using (Stream remoteStream = httpResponse.GetResponseStream())
                     {
                         using (FileStream localStream = new FileStream(localfile, FileMode.Append))
@@ -536,6 +537,8 @@ namespace MaPSetup.CodeBehind.Classes
                             }
 
                             Console.WriteLine("Got bytes: {0}", written_to_file);
+                            // Without a known length the whole body is the file.
+                            if (httpResponse.ContentLength < 0) contentLength = downloaded;
                         }
                     }
                 }

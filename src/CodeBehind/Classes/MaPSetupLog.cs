@@ -82,7 +82,7 @@ namespace MaPSetup.CodeBehind.Classes
         }
         public static void Write(Exception exception, string pre_message, ESeverity severity)
         {
-            Write(exception, pre_message, ESeverity.Error, null);
+            Write(exception, pre_message, severity, null);
         }
         public static void Write(Exception exception, MethodBase method)
         {
@@ -96,8 +96,8 @@ namespace MaPSetup.CodeBehind.Classes
         {
             try
             {
-                // -1 is the value used when no method is passed or the frame is not found.
-                int line = -1;
+                // 0 adds no line prefix when no method is passed; -1 means the frame is not found.
+                int line = 0;
                 string from_method = null;                
                 StringBuilder sb = new StringBuilder();
                 if (!string.IsNullOrEmpty(pre_message)) sb.AppendLine(pre_message);

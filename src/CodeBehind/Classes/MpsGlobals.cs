@@ -155,13 +155,12 @@ namespace MaPSetup.CodeBehind.Classes
             }
             catch (Exception exc)
             {
-                // If listing this directory throws, the error is only logged and the method still
-                // returns true with empty outputs.
+                // If listing this directory throws, it counts as a failure of this directory.
                 MaPSetupLog.Write(exc);
+                name = destinationPath;
+                error = exc.Message;
+                return false;
             }
-            name = null;
-            error = "";
-            return true;
         }
 
         /// <summary>
