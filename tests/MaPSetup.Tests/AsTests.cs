@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using MaPSetup.CodeBehind.Classes;
 using MaPSetup.CodeBehind.Enums;
 using MaPSetup.GUI.General;
@@ -69,6 +71,7 @@ namespace MaPSetup.Tests
             Assert.Equal(1060 % 256, query.ExitCode); // sc's 1060; Linux keeps an exit code's low byte
             Assert.False(Directory.Exists(Path.Combine(root, "Instance-002")));
             Assert.Equal("1", InfoTxt.GetParam(EProdukt.AplikacniServer, "AS_Count"));
+            Assert.Null(InfoTxt.GetParam(EProdukt.AplikacniServer, "Adresar_KSAS_1"));
 
             Process.Start("sc", "delete " + first).WaitForExit();
         }
@@ -92,7 +95,7 @@ namespace MaPSetup.Tests
             AsConfig row = Row(NewDir(), "Instance-001", true, 9005);
             Directory.CreateDirectory(Path.GetDirectoryName(row.BinPath()));
             File.WriteAllText(row.BinPath() + ".default.config", DefaultConfig);
-            File.WriteAllText(row.BinPath() + ".config", DefaultConfig.Replace("v4.8", "v4.5").Replace("name=\"A\"", "name=\"Old\""));
+            File.WriteAllText(row.BinPath() + ".config", DefaultConfig.Replace("v4.8", "v4.5").Replace("name=\"A\"", "name=\"Old\"").Replace(" providerName=\"\"", ""));
 
             row.Save();
             string info = "";
@@ -111,6 +114,28 @@ namespace MaPSetup.Tests
             Assert.Equal(Path.Combine(row.Path, row.Name, "Temp"), AsGetTemp(loaded));
             row.Kontrola(ref info);
             Assert.Equal("", info);
+        }
+
+        [Fact]
+        public void FormAs3Expert_marks_emptied_cells_and_still_finds_a_free_name()
+        {
+            AsConfig row = Row(NewDir(), "Instance-001", true, 9001);
+            Directory.CreateDirectory(Path.GetDirectoryName(row.BinPath()));
+            File.WriteAllText(row.BinPath() + ".config", DefaultConfig.Replace("connectionString=\"\"", "connectionString=\"Dsn=mzdy\""));
+            InfoTxt.SetParam(EProdukt.AplikacniServer, "AS_Count", "1");
+            InfoTxt.SetParam(EProdukt.AplikacniServer, "Adresar_KSAS_0", Path.Combine(row.Path, row.Name));
+            MpsGlobals.akce = EAkce.Aktualizace;
+            using (FormAs3Expert form = new FormAs3Expert())
+            {
+                form.FormClosing -= (FormClosingEventHandler)System.Delegate.CreateDelegate(typeof(FormClosingEventHandler), form, "FormAS3Expert_FormClosing"); // it ends the application
+                form.Show();
+                DataGridViewRow cells = Field<DataGridView>(form, "dgvTabulka").Rows[0];
+                cells.Cells["Path"].Value = null;
+                cells.Cells["Name"].Value = null;
+                Assert.False((bool)Call(form, "VerificateRow", cells));
+                Assert.Equal(Color.Red, cells.Cells["Path"].Style.BackColor);
+                Assert.Equal("Instance-001", Call(form, "getUnusedName"));
+            }
         }
 
         private static string AsGetTemp(AsConfig config)

@@ -37,6 +37,7 @@ namespace MaPSetup.Tests
                 Assert.True((bool)Call(dialog, "ZkontrolujConnectionString", args));
                 Assert.StartsWith("Verze serveru: 3.", (string)args[0]);
                 Click(dialog, "btnSubmit_Click");
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Assert.Equal("Dsn=MaPTest;Uid=u;Pwd=tajne", CsPopUpSimple.Result.ConnectionString);
                 Assert.Equal(EPlatforma.ODBC, CsPopUpSimple.Result.Platforma);
                 Assert.Equal("System.Data.Odbc", CsPopUpSimple.Result.Provider);

@@ -52,6 +52,7 @@ namespace MaPSetup.Tests
             Assert.Contains("Password=!!!GALVANOR1!!!", cs.Encoded);
             Assert.DoesNotContain("tajne", cs.Encoded);
             Assert.Equal("Data Source=srv;Initial Catalog=mzdy;User ID=sa;Password=tajne", new ConnectionStringSecured(cs.Encoded).Decoded);
+            Assert.Equal("Dsn=mzdy;Pwd=taj=ne", new ConnectionStringSecured("Dsn=mzdy;Pwd=taj=ne").Decoded);
 
             Assert.Equal("srv:mzdy", ConnectionStringSecured.DatabaseName("Server=srv;Database=mzdy"));
             Assert.Equal("MaPDemo", ConnectionStringSecured.DatabaseName("DSN=MaPDemo;UID=u"));

@@ -273,7 +273,7 @@ namespace MaPSetup.CodeBehind.Classes
                 throw new Exception("Nenalezen element /configuration/connectionStrings/add[@name=\"default\"] v " + bat);
             }
             node_tmp.Attributes["connectionString"].Value = ConnectionString;
-            node_tmp.Attributes["providerName"].Value = provider;
+            ((XmlElement)node_tmp).SetAttribute("providerName", provider);
 
             // The temp path is set to Path\Name\Temp only when the tempPath key exists with a
             // blank value. A value already there is kept.

@@ -276,6 +276,7 @@ namespace MaPSetup.CodeBehind.Classes
             catch (Exception ex)
             {
                 MpsGlobals.Error("Při úpravě ASSeanceManager.exe.config došlo k chybě", ex);
+                result = false;
             }
             return result;
         }

@@ -15,12 +15,12 @@ namespace MaPSetup.CodeBehind.Classes
             var keyValuePairs = connectionString.Split(';');
             foreach (var keyValuePair in keyValuePairs)
             {
-                var pair = keyValuePair.Split('=');
+                var pair = keyValuePair.Split(new[] { '=' }, 2);
                 if (pair.Length == 2)
                 {
                     string key = pair[0].Trim(), 
                            val = pair[1].Trim();
-                    keyValues.Add(key, val);
+                    keyValues[key] = val;
                 }
             }
         }

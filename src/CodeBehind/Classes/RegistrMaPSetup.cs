@@ -234,7 +234,7 @@ namespace MaPSetup.CodeBehind.Classes
                 var asCount = Convert.ToInt32(Encryptor.NullToEmptyElseToString(InfoTxt.GetParam(EProdukt.AplikacniServer, "AS_Count")));
                 for (int i = 0; i < asCount; i++)
                 {
-                    InfoTxt.SetParam(EProdukt.AplikacniServer, "Adresar_KSAS_" + i.ToString(), Encryptor.NullToEmptyElseToString(Path.Combine(configList[i].Path, configList[i].Name)));
+                    InfoTxt.SetParam(EProdukt.AplikacniServer, "Adresar_KSAS_" + i.ToString(), null);
                 }
             }
             catch

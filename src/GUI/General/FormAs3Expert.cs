@@ -197,7 +197,7 @@ namespace MaPSetup.GUI.General
                 {
                     if (columnName == "Name")
                     {
-                        int delkaCestyAz128Max = Math.Min(row.Cells["Path"].Value.ToString().Trim().Length, 128);
+                        int delkaCestyAz128Max = Math.Min(Convert.ToString(row.Cells["Path"].Value).Trim().Length, 128);
                         // The name limit shrinks as the root path grows, and the path length is
                         // capped at 128 to match the path rule below. Example: with a root of
                         // "C:\Program Files (x86)\KS-AS" (28 characters), the limit is 172 - 28 -
@@ -211,7 +211,7 @@ namespace MaPSetup.GUI.General
                             MessageBox.Show("Název instance AS musí být kratší než " + maxDelkaNazvuInstance + " znaků.", "Název je příliš dlouhý", MessageBoxButtons.OK);
                             cell.Style.BackColor = Color.Red; vysledek = false;
                         }
-                        else { cell.Style.BackColor = DefaultBackColor; }
+                        else { cell.Style.BackColor = Color.Empty; }
                     }
                     else if (columnName == "Path")
                     {
@@ -224,7 +224,7 @@ namespace MaPSetup.GUI.General
                             MessageBox.Show("Cesta musí obsahovat méně než 128 znaků.", "Cesta je příliš dlouhá", MessageBoxButtons.OK);
                             cell.Style.BackColor = Color.Red; vysledek = false;
                         }
-                        else { cell.Style.BackColor = DefaultBackColor; }
+                        else { cell.Style.BackColor = Color.Empty; }
                     }
                     else if (columnName == "Platforma")
                     {
@@ -233,7 +233,7 @@ namespace MaPSetup.GUI.General
                         {
                             vysledek = false; cell.Style.BackColor = Color.Red;
                         }
-                        else { cell.Style.BackColor = DefaultBackColor; }
+                        else { cell.Style.BackColor = Color.Empty; }
                     }
                     else if (columnName == "ConnectionString")
                     {
@@ -241,7 +241,7 @@ namespace MaPSetup.GUI.General
                         {
                             vysledek = false; cell.Style.BackColor = Color.Red;
                         }
-                        else { cell.Style.BackColor = DefaultBackColor; }
+                        else { cell.Style.BackColor = Color.Empty; }
                     }
                 }
             }
@@ -297,7 +297,7 @@ namespace MaPSetup.GUI.General
                     // path.
                     if (dgvTabulka.Rows[rowIndex].Cells["Akce"].Value.ToString() == "Instalovat")
                     {
-                        folderBrowserDialog1.SelectedPath = dgvTabulka.Rows[rowIndex].Cells[columnIndex].Value.ToString();
+                        folderBrowserDialog1.SelectedPath = Convert.ToString(dgvTabulka.Rows[rowIndex].Cells[columnIndex].Value);
                         DialogResult d = folderBrowserDialog1.ShowDialog();
                         if (d == DialogResult.OK)
                         {
@@ -367,7 +367,7 @@ namespace MaPSetup.GUI.General
         private void dgvTabulka_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
         {
             string columnName = dgvTabulka.Columns[e.ColumnIndex].Name;
-            string dType = dgvTabulka.Rows[e.RowIndex].Cells[e.ColumnIndex].Value.ToString();
+            string dType = Convert.ToString(dgvTabulka.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
             string eType = e.FormattedValue.ToString();
 
             // Only a change of "Akce" is policed. A new instance keeps "Instalovat", and an
@@ -502,7 +502,7 @@ namespace MaPSetup.GUI.General
                 isUsed = false;
                 foreach (DataGridViewRow row in dgvTabulka.Rows)
                 {
-                    if (row.Cells["Name"].Value.ToString() == "Instance-" + i.ToString("D3"))
+                    if (Convert.ToString(row.Cells["Name"].Value) == "Instance-" + i.ToString("D3"))
                     {
                         isUsed = true;
                     }
@@ -543,8 +543,8 @@ namespace MaPSetup.GUI.General
             // so a new instance starts from the same database settings.
             if (dgvTabulka.Rows.Count > 0)
             {
-                platforma = dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["Platforma"].Value.ToString();
-                connectionString = dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["ConnectionString"].Value.ToString();
+                platforma = Convert.ToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["Platforma"].Value);
+                connectionString = Convert.ToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["ConnectionString"].Value);
             }
 
             CsPopUpSimple csPopUpSimple = new CsPopUpSimple(platforma, connectionString, true);

@@ -556,6 +556,7 @@ namespace MaPSetup.GUI.PopUps
                 Result.ConnectionString = _tmp_result.ConnectionString;
                 Result.Platforma = _tmp_result.Platforma;
                 Result.Provider = _tmp_result.Provider;
+                DialogResult = DialogResult.OK;
                 Close();
             }
             else
@@ -626,7 +627,7 @@ namespace MaPSetup.GUI.PopUps
             if (Environment.Is64BitOperatingSystem == true)
                 odbc_console = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\SysWOW64\ODBCAD32.EXE";
             else
-                odbc_console = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\System\ODBCAD32.EXE";
+                odbc_console = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\System32\ODBCAD32.EXE";
                         
             ProcessStartInfo pinfo = new ProcessStartInfo(odbc_console);
             Process pr = System.Diagnostics.Process.Start(pinfo);
@@ -706,6 +707,10 @@ namespace MaPSetup.GUI.PopUps
                 lb_database.Visible = false;
                 tb_database.Visible = false;
             }
+            else
+            {
+                lb_server.Text = "Server";
+            }
 
             if (_tmp_result.Platforma == EPlatforma.MicrosoftSql)
             {
@@ -720,6 +725,11 @@ namespace MaPSetup.GUI.PopUps
                 // from IfxGetEnvKey leaves the box empty.
                 tb_server.Text = IfxGetEnvKey("INFORMIXSERVER");
                 tb_parms.Text = @"CLIENT_LOCALE=cs_cz.CP1250;DB_LOCALE=cs_cz.CP1250";
+            }
+            else if (tb_parms.Text == @"CLIENT_LOCALE=cs_cz.CP1250;DB_LOCALE=cs_cz.CP1250")
+            {
+                // The Informix locale is dropped again when another platform is chosen.
+                tb_parms.Text = "";
             }
 
         }
@@ -959,7 +969,6 @@ namespace MaPSetup.GUI.PopUps
             // 
             // btnSubmit
             // 
-            this.btnSubmit.DialogResult = DialogResult.OK;
             this.btnSubmit.Location = new Point(615, 346);
             this.btnSubmit.Name = "btnSubmit";
             this.btnSubmit.Size = new Size(93, 23);
