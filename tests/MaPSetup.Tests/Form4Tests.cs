@@ -71,7 +71,8 @@ namespace MaPSetup.Tests
                 Directory.CreateDirectory(Path.Combine(dir, "Images"));
                 File.WriteAllText(Path.Combine(dir, "Images", "logo.png"), "logo");
                 File.WriteAllText(Path.Combine(dir, "old.aspx"), "old");
-                File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration><appSettings><add key=\"Telerik.Skin\" value=\"Old\" /><add key=\"Mine\" value=\"1\" /></appSettings></configuration>");
+                File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration><appSettings><add key=\"Telerik.Skin\" value=\"Old\" /><add key=\"Mine\" value=\"1\" /></appSettings>"
+                    + "<system.web><authorization><!-- pravidla --><allow users=\"*\" /></authorization></system.web></configuration>");
             }
             Package("PRT10100.zip", "web.default.config", "<configuration><appSettings><add key=\"Telerik.Skin\" value=\"Metro\" /></appSettings></configuration>", "index.aspx", "new");
             MpsGlobals.isWk = true;
@@ -91,6 +92,7 @@ namespace MaPSetup.Tests
                 Assert.Equal("logo", File.ReadAllText(Path.Combine(dir, "Images", "logo.png")));
                 Assert.Contains("value=\"Metro\"", File.ReadAllText(Path.Combine(dir, "web.config")));
                 Assert.Contains("key=\"Mine\"", File.ReadAllText(Path.Combine(dir, "web.config")));
+                Assert.Contains("<deny users=\"?\" />", File.ReadAllText(Path.Combine(dir, "web.config")));
                 Assert.Contains("value=\"Old\"", File.ReadAllText(Path.Combine(dir, "web.backup.config")));
             }
             Assert.Equal("10100", Form4.GetActualVerzeWk());

@@ -74,7 +74,7 @@ namespace MaPSetup.Tests
         public void XmlF_ReplaceNode_adds_replaces_and_removes_nodes_as_in_the_template()
         {
             XmlDocument vzor = new XmlDocument();
-            vzor.LoadXml("<configuration><appSettings><add key=\"a\" value=\"1\"/><add key=\"b\" value=\"2\"/></appSettings></configuration>");
+            vzor.LoadXml("<configuration><appSettings><add key=\"z\" value=\"0\"/><add key=\"a\" value=\"1\"/><!-- Pavel's b --><add key=\"b\" value=\"2\"/></appSettings></configuration>");
             XmlDocument cil = new XmlDocument();
             cil.LoadXml("<configuration><appSettings><add key=\"a\" value=\"0\"/><add key=\"c\" value=\"3\"/></appSettings></configuration>");
             XmlNamespaceManager nv = new XmlNamespaceManager(vzor.NameTable), nc = new XmlNamespaceManager(cil.NameTable);
@@ -83,7 +83,12 @@ namespace MaPSetup.Tests
             Assert.True(XmlF.ReplaceNode(vzor, nv, cil, nc, "/configuration/appSettings/add[@key=\"b\"]"));
             Assert.True(XmlF.ReplaceNode(vzor, nv, cil, nc, "/configuration/appSettings/add[@key=\"c\"]"));
             Assert.False(XmlF.ReplaceNode(vzor, nv, cil, nc, "/configuration/appSettings/add[@key=\"a\"]"));
-            Assert.Equal("<configuration><appSettings><add key=\"a\" value=\"1\" /><add key=\"b\" value=\"2\" /></appSettings></configuration>", cil.OuterXml);
+            Assert.Equal("<configuration><appSettings><add key=\"a\" value=\"1\" /><!-- Pavel's b --><add key=\"b\" value=\"2\" /></appSettings></configuration>", cil.OuterXml);
+
+            // None of a's earlier siblings is in the target, so a is appended.
+            cil.LoadXml("<configuration><appSettings /></configuration>");
+            Assert.True(XmlF.ReplaceNode(vzor, nv, cil, nc, "/configuration/appSettings/add[@key=\"a\"]"));
+            Assert.Equal("<configuration><appSettings><add key=\"a\" value=\"1\" /></appSettings></configuration>", cil.OuterXml);
         }
 
         [Fact]

@@ -453,7 +453,7 @@ namespace MaPSetup.CodeBehind.Classes
                             // A deny users="?" rule is put first when the first rule is neither a
                             // deny element nor has users="?". ASP.NET applies the first rule that
                             // matches, so the position matters.
-                            if (auth.FirstChild.Name != "deny" && (auth.FirstChild.Attributes["users"] == null ||
+                            if (auth.FirstChild.Name != "deny" && (auth.FirstChild.Attributes?["users"] == null ||
                                 auth.FirstChild.Attributes["users"].Value != "?"))
                             {
                                 XmlElement deny = cil.CreateElement("deny");

@@ -57,7 +57,7 @@ namespace MaPSetup.CodeBehind.Classes
                         {
                             // najde predchudce, ktery existuje i v cili, a zjisti jeho umisteni
                             var vzorprednode = GetPreviousSiblingElement(vzornode, cil);
-                            prednode_path = GetXPath(vzorprednode);
+                            if (vzorprednode != null) prednode_path = GetXPath(vzorprednode);
 
                             //jeste se overi komentar u precedence
                             if (vzornode.PreviousSibling.NodeType == XmlNodeType.Comment &&
@@ -269,28 +269,28 @@ namespace MaPSetup.CodeBehind.Classes
                 string q = string.Empty;
                 if (node.NodeType == XmlNodeType.Comment)
                 {
-                    q = "comment()[contains(., '" + node.Value + "')]";
+                    q = "comment()[contains(., " + Literal(node.Value) + ")]";
                 }
                 else if (node.NodeType == XmlNodeType.Element)
                 {
                     string filter = GetAttribute(node, "name");
                     if (!string.IsNullOrEmpty(filter))
                     {
-                        filter = "[@name=\"" + filter + "\"]";
+                        filter = "[@name=" + Literal(filter) + "]";
                     }
                     else
                     {
                         filter = GetAttribute(node, "key");
                         if (!string.IsNullOrEmpty(filter))
                         {
-                            filter = "[@key=\"" + filter + "\"]";
+                            filter = "[@key=" + Literal(filter) + "]";
                         }
                         else
                         {
                             filter = GetAttribute(node, "path");
                             if (!string.IsNullOrEmpty(filter))
                             {
-                                filter = "[@path=\"" + filter + "\"]";
+                                filter = "[@path=" + Literal(filter) + "]";
                             }
                         }
                     }
@@ -304,5 +304,16 @@ namespace MaPSetup.CodeBehind.Classes
                 return GetXPath(node.ParentNode) + "/" + q;
             }
         } //GetXPath
+
+        /// <summary>
+        /// An XPath string literal of text: in quotes it does not hold, or joined with concat()
+        /// when it holds both kinds.
+        /// </summary>
+        private static string Literal(string text)
+        {
+            if (!text.Contains("\"")) return "\"" + text + "\"";
+            if (!text.Contains("'")) return "'" + text + "'";
+            return "concat(\"" + text.Replace("\"", "\", '\"', \"") + "\")";
+        } //Literal
     } // XmlF
 } // namespace
