@@ -135,6 +135,10 @@ namespace MaPSetup.Tests
                 Assert.False((bool)Call(form, "VerificateRow", cells));
                 Assert.Equal(Color.Red, cells.Cells["Path"].Style.BackColor);
                 Assert.Equal("Instance-001", Call(form, "getUnusedName"));
+                DataGridViewCellValidatingEventArgs leaving = (DataGridViewCellValidatingEventArgs)System.Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { cells.Cells["Name"].ColumnIndex, 0, "" }, null);
+                Call(form, "dgvTabulka_CellValidating", form, leaving);
+                Assert.False(leaving.Cancel);
             }
         }
 

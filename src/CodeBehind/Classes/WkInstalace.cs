@@ -450,9 +450,9 @@ namespace MaPSetup.CodeBehind.Classes
                         }
                         else
                         {
-                            // A deny users="?" rule is put first when the first rule is neither a
-                            // deny element nor has users="?". ASP.NET applies the first rule that
-                            // matches, so the position matters.
+                            // A deny users="?" rule is put first when the first child, a comment
+                            // too, is neither a deny element nor has users="?". ASP.NET applies the
+                            // first rule that matches, so the position matters.
                             if (auth.FirstChild.Name != "deny" && (auth.FirstChild.Attributes?["users"] == null ||
                                 auth.FirstChild.Attributes["users"].Value != "?"))
                             {
