@@ -445,9 +445,9 @@ namespace MaPSetup.GUI.General
                             Name = r.Cells["Name"].Value.ToString(),
                             Path = r.Cells["Path"].Value.ToString(),
                             Platforma = r.Cells["Platforma"].Value.ToString(),
-                            Provider = r.Cells["Provider"].Value.ToString(),
+                            Provider = Convert.ToString(r.Cells["Provider"].Value),
                             ConnectionString = r.Cells["ConnectionString"].Value.ToString(),
-                            ConnectionStringHesloSHvezdickama = r.Cells["ConnectionStringHesloSHvezdickama"].Value.ToString(),
+                            ConnectionStringHesloSHvezdickama = Convert.ToString(r.Cells["ConnectionStringHesloSHvezdickama"].Value),
                             Auto = auto,
                             Port = port
                         };
