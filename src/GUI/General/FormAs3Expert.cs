@@ -197,7 +197,7 @@ namespace MaPSetup.GUI.General
                 {
                     if (columnName == "Name")
                     {
-                        int delkaCestyAz128Max = Math.Min(Convert.ToString(row.Cells["Path"].Value).Trim().Length, 128);
+                        int delkaCestyAz128Max = Math.Min(Encryptor.NullToEmptyElseToString(row.Cells["Path"].Value).Trim().Length, 128);
                         // The name limit shrinks as the root path grows, and the path length is
                         // capped at 128 to match the path rule below. Example: with a root of
                         // "C:\Program Files (x86)\KS-AS" (28 characters), the limit is 172 - 28 -
@@ -297,7 +297,7 @@ namespace MaPSetup.GUI.General
                     // path.
                     if (dgvTabulka.Rows[rowIndex].Cells["Akce"].Value.ToString() == "Instalovat")
                     {
-                        folderBrowserDialog1.SelectedPath = Convert.ToString(dgvTabulka.Rows[rowIndex].Cells[columnIndex].Value);
+                        folderBrowserDialog1.SelectedPath = Encryptor.NullToEmptyElseToString(dgvTabulka.Rows[rowIndex].Cells[columnIndex].Value);
                         DialogResult d = folderBrowserDialog1.ShowDialog();
                         if (d == DialogResult.OK)
                         {
@@ -367,7 +367,7 @@ namespace MaPSetup.GUI.General
         private void dgvTabulka_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
         {
             string columnName = dgvTabulka.Columns[e.ColumnIndex].Name;
-            string dType = Convert.ToString(dgvTabulka.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
+            string dType = Encryptor.NullToEmptyElseToString(dgvTabulka.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
             string eType = e.FormattedValue.ToString();
 
             // Only a change of "Akce" is policed. A new instance keeps "Instalovat", and an
@@ -445,9 +445,9 @@ namespace MaPSetup.GUI.General
                             Name = r.Cells["Name"].Value.ToString(),
                             Path = r.Cells["Path"].Value.ToString(),
                             Platforma = r.Cells["Platforma"].Value.ToString(),
-                            Provider = Convert.ToString(r.Cells["Provider"].Value),
+                            Provider = Encryptor.NullToEmptyElseToString(r.Cells["Provider"].Value),
                             ConnectionString = r.Cells["ConnectionString"].Value.ToString(),
-                            ConnectionStringHesloSHvezdickama = Convert.ToString(r.Cells["ConnectionStringHesloSHvezdickama"].Value),
+                            ConnectionStringHesloSHvezdickama = Encryptor.NullToEmptyElseToString(r.Cells["ConnectionStringHesloSHvezdickama"].Value),
                             Auto = auto,
                             Port = port
                         };
@@ -502,7 +502,7 @@ namespace MaPSetup.GUI.General
                 isUsed = false;
                 foreach (DataGridViewRow row in dgvTabulka.Rows)
                 {
-                    if (Convert.ToString(row.Cells["Name"].Value) == "Instance-" + i.ToString("D3"))
+                    if (Encryptor.NullToEmptyElseToString(row.Cells["Name"].Value) == "Instance-" + i.ToString("D3"))
                     {
                         isUsed = true;
                     }
@@ -543,8 +543,8 @@ namespace MaPSetup.GUI.General
             // so a new instance starts from the same database settings.
             if (dgvTabulka.Rows.Count > 0)
             {
-                platforma = Convert.ToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["Platforma"].Value);
-                connectionString = Convert.ToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["ConnectionString"].Value);
+                platforma = Encryptor.NullToEmptyElseToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["Platforma"].Value);
+                connectionString = Encryptor.NullToEmptyElseToString(dgvTabulka.Rows[dgvTabulka.Rows.Count - 1].Cells["ConnectionString"].Value);
             }
 
             CsPopUpSimple csPopUpSimple = new CsPopUpSimple(platforma, connectionString, true);
