@@ -11,13 +11,13 @@ namespace MaPSetup
     {
       try
       {
-        List<string> vy = new List<string>(vyjimky.Length);
+        List<string> upperVyjimky = new List<string>(vyjimky.Length);
         foreach (string vyjimka in vyjimky)
         {
-          vy.Add(vyjimka.ToUpper());
+          upperVyjimky.Add(vyjimka.ToUpper());
         }
 
-        return vy;
+        return upperVyjimky;
       }
       catch (Exception e)
       {
@@ -37,13 +37,13 @@ namespace MaPSetup
       {
         string[] files = Directory.GetFiles(p_target_dir);
         string[] dirs = Directory.GetDirectories(p_target_dir);
-        bool nemazractable = false;
+        bool nemazatelne = false;
 
         foreach (string file in files)
         {
           if (upperVyjimky != null && upperVyjimky.Count > 0 && upperVyjimky.Contains(file.ToUpper()))
           {
-            nemazractable = true;
+            nemazatelne = true;
           }
           else
           {
@@ -55,10 +55,10 @@ namespace MaPSetup
         foreach (string dir in dirs)
         {
           DeleteDirectory(dir, upperVyjimky);
-          if (Directory.Exists(dir)) nemazractable = true;
+          if (Directory.Exists(dir)) nemazatelne = true;
         }
 
-        if (!nemazractable)
+        if (!nemazatelne)
           Directory.Delete(p_target_dir, false);
       }
       catch (Exception e)

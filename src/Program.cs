@@ -58,7 +58,7 @@ namespace MaPSetup
       }
       finally
       {
-        bool deleted = ExistsFile("param.dat", true, false);
+        ExistsFile("param.dat", true, false);
       }
     }
     [STAThread]
@@ -297,7 +297,6 @@ namespace MaPSetup
 
     private static void RunAppArgs(string runapp, string runargs)
     {
-      runargs.Replace('\'', '"');
       try
       {
         ProcessStartInfo processStart = new ProcessStartInfo();
@@ -329,7 +328,6 @@ namespace MaPSetup
 
     private static void SaveParams(string[] p_args)
     {
-      string methodName = MaPSetupLog.GetCurrentMethod();
       try
       {
         StringBuilder parametry = new StringBuilder();

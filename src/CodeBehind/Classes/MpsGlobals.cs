@@ -325,11 +325,11 @@ namespace MaPSetup.CodeBehind.Classes
         /// Handles switches that take no value. Unrecognised names change nothing. For the flags,
         /// the last action switch wins.
         /// </summary>
-        internal static void SetInstruction(string a)
+        internal static void SetInstruction(string p_instruction)
         {
             try
             {
-                switch (a)
+                switch (p_instruction)
                 {
                     case "INSTALL":
                         akce = EAkce.Instalace;
