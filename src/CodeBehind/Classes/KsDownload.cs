@@ -93,7 +93,7 @@ namespace MaPSetup.CodeBehind.Classes
         static public List<string> GetZipFilenames()
         {
             bool porovnat_verzi = false;
-            List<string> inames = new List<string>();
+            List<string> zipFilenames = new List<string>();
 
             // Zjištění verzí a PrirazenychVerzi
             if (MpsGlobals.isLocal)
@@ -107,7 +107,7 @@ namespace MaPSetup.CodeBehind.Classes
 
                     foreach (Match match in mc)
                     {
-                        inames.Add(match.Groups[2].Value);
+                        zipFilenames.Add(match.Groups[2].Value);
                     } // Všechny položky obsahující .ZIP v adresáři, ve kterém se spouští MaPSetup
                 }  // Všechny soubory v adresáři, ve kterém se spouští MaPSetup
 
@@ -122,7 +122,7 @@ namespace MaPSetup.CodeBehind.Classes
                 }
                 else if (!MpsGlobals.forceVersion || MpsGlobals.verze == null)
                 {
-                    foreach (string line in inames)
+                    foreach (string line in zipFilenames)
                     {
                         if (line.Length == 12)
                         {
@@ -160,7 +160,7 @@ namespace MaPSetup.CodeBehind.Classes
                     }
                     else
                     {
-                        return inames;
+                        return zipFilenames;
                     }
 
                     // formát řádku souboru ze serveru
@@ -172,8 +172,7 @@ namespace MaPSetup.CodeBehind.Classes
                     //	</tr>"
                     foreach (Match match in Regex.Matches(seznam_souboru, (@"(<tr>.*href=\"")(.*zip)(\"".*</tr>)"), RegexOptions.IgnoreCase))
                     {
-                        string part0 = match.Groups[2].Value;
-                        inames.Add(part0);
+                        zipFilenames.Add(match.Groups[2].Value);
                     } //all lines
 
                     // Načtení data
@@ -188,7 +187,7 @@ namespace MaPSetup.CodeBehind.Classes
                     catch (Exception ex)
                     {
                         MpsGlobals.Error("Nepodařilo se stáhnout soubor MAPSETUPLIST.TXT", ex);
-                        return inames;
+                        return zipFilenames;
                     }
 
                     porovnat_verzi = ParseMapSetupListTXT2VerzeICO(obsah_prirazenych_verzi);
@@ -199,7 +198,7 @@ namespace MaPSetup.CodeBehind.Classes
                 catch (Exception ex)
                 {
                     MpsGlobals.Error("Načtení dostupných verzí se nezdařilo", ex);
-                    return inames;
+                    return zipFilenames;
                 }
             }
 
@@ -228,7 +227,7 @@ namespace MaPSetup.CodeBehind.Classes
                 MpsGlobals.verze = verze;
             }
 
-            return inames;
+            return zipFilenames;
         }
 
         private static bool CreateWebClient(ref WebClient client, string url, ref string seznam_souboru)
@@ -516,8 +515,6 @@ namespace MaPSetup.CodeBehind.Classes
                     // We set total length only once. On next request it may varies
                     if (httpResponse.ContentLength > contentLength)
                         contentLength = httpResponse.ContentLength;
-
-                    var responseStream = httpResponse.GetResponseStream();
 
                     written_to_file = 0;
 

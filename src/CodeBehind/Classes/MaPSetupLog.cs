@@ -130,9 +130,9 @@ namespace MaPSetup.CodeBehind.Classes
             {
                 // The level letter is the first character of the enum name: Error gives 'E' and
                 // Warning gives 'W'. 'U' is used only if the name is empty.
-                string messsage_prefix = p_zavaznost.ToString();
+                string message_prefix = p_zavaznost.ToString();
                 char prefix = 'U';
-                if (messsage_prefix.Length > 0) prefix = messsage_prefix[0];
+                if (message_prefix.Length > 0) prefix = message_prefix[0];
                 FileInfo fi = new FileInfo(p_filename_with_path);
                 // OpenWrite opens or creates the file without truncating it. The seek to the old
                 // length therefore turns each write into an append.

@@ -91,7 +91,6 @@ namespace MaPSetup.CodeBehind.Classes
 
         public static String GetValueFromRegistr(EProdukt produkt, RegistryKey root, String path, String key)
         {
-            var mn = MaPSetupLog.GetCurrentMethod();
             String value = null;
             try
             {
@@ -252,7 +251,6 @@ namespace MaPSetup.CodeBehind.Classes
 
         public static bool UpdateRegistrTk(String cesta, string verze)
         {
-            String mn = MaPSetupLog.GetCurrentMethod();
             try
             {
                 if (String.IsNullOrEmpty(cesta) || cesta.Trim().ToLower() == Path.Combine(Path.GetTempPath(), "MaP").ToLower()) return true;

@@ -194,9 +194,9 @@ namespace MaPSetup.CodeBehind.Classes
 
                 form4.ZobrazInfo("Rozbalení úspěšně dokončeno.", null);
             }
-            catch (Exception a)
+            catch (Exception e)
             {
-                MpsGlobals.Error(a);
+                MpsGlobals.Error(e);
                 throw;
             }
         } //WkRozbaleniSouboru
@@ -520,9 +520,9 @@ namespace MaPSetup.CodeBehind.Classes
                     }
                 }
             }
-            catch (Exception a)
+            catch (Exception e)
             {
-                MpsGlobals.Error("Při úpravě web.config došlo k chybě", a);
+                MpsGlobals.Error("Při úpravě web.config došlo k chybě", e);
             }
         } //WkUpravConfig
     } //class
