@@ -255,26 +255,25 @@ namespace MaPSetup.GUI.PopUps
         }
 
         /// <summary>
-        /// Wiring from InitializeComponent: textBox1 is tb_server, textBox2 tb_database, textBox5
-        /// tb_user, textBox6 tb_pwd, textBox3 tb_parms. Every edit rebuilds the whole string.
+        /// Every edit rebuilds the whole string.
         /// </summary>
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void tb_server_TextChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
-        private void textBox2_TextChanged(object sender, EventArgs e)
+        private void tb_database_TextChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
-        private void textBox5_TextChanged(object sender, EventArgs e)
+        private void tb_user_TextChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
-        private void textBox6_TextChanged(object sender, EventArgs e)
+        private void tb_pwd_TextChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
-        private void textBox3_TextChanged(object sender, EventArgs e)
+        private void tb_parms_TextChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
@@ -358,7 +357,6 @@ namespace MaPSetup.GUI.PopUps
         private void VytvorConnectionString()
         {
             if (!_initialized) return;
-            string log_metoda = MaPSetupLog.GetCurrentMethod();
 
             try
             {
@@ -505,16 +503,16 @@ namespace MaPSetup.GUI.PopUps
             {
                 //test, zda databaze existuje
                 //stringy ukazujici na tk otestovat pres ODBC nepujdou, a zapocneme toto je jen vzdy jakesi kontrola sirsiho rozsahu, testujeme v ramci moznosti. TK se overi pozdeji pri je inicializaci
-                string p = _tmp_result.Provider;
+                string provider = _tmp_result.Provider;
                 // TK Informix ("I10") has no registered factory. It is accepted untested, err
                 // stays empty, and "OK. " is shown.
-                if (MpsGlobals.isTk && p == "I10") return true;
+                if (MpsGlobals.isTk && provider == "I10") return true;
                 // "ODBC" is the TK short name; the factory lookup needs the invariant name.
-                if (MpsGlobals.isTk && p == "ODBC") p = "System.Data.Odbc";
+                if (MpsGlobals.isTk && provider == "ODBC") provider = "System.Data.Odbc";
                 
                 // GetFactory throws for an unregistered or empty name. The catch turns that into
                 // err and false.
-                DbProviderFactory dbFactory = DbProviderFactories.GetFactory(p);
+                DbProviderFactory dbFactory = DbProviderFactories.GetFactory(provider);
 
                 if (dbFactory != null)
                 {
@@ -592,7 +590,7 @@ namespace MaPSetup.GUI.PopUps
         {
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void comboODBC_SelectedIndexChanged(object sender, EventArgs e)
         {
             VytvorConnectionString();
         }
@@ -744,7 +742,7 @@ namespace MaPSetup.GUI.PopUps
             RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Informix\Environment");
 
             string retVal = Environment.GetEnvironmentVariable(envstr);
-            retVal = (retVal != null) ? Environment.GetEnvironmentVariable(envstr) : (string)regKey?.GetValue(envstr);
+            retVal = retVal ?? (string)regKey?.GetValue(envstr);
 
             regKey?.Close();
 
@@ -1025,7 +1023,7 @@ namespace MaPSetup.GUI.PopUps
             this.tb_pwd.Size = new Size(579, 20);
             this.tb_pwd.TabIndex = 4;
             this.tb_pwd.UseSystemPasswordChar = true;
-            this.tb_pwd.TextChanged += new EventHandler(this.textBox6_TextChanged);
+            this.tb_pwd.TextChanged += new EventHandler(this.tb_pwd_TextChanged);
             // 
             // tb_user
             // 
@@ -1033,7 +1031,7 @@ namespace MaPSetup.GUI.PopUps
             this.tb_user.Name = "tb_user";
             this.tb_user.Size = new Size(579, 20);
             this.tb_user.TabIndex = 3;
-            this.tb_user.TextChanged += new EventHandler(this.textBox5_TextChanged);
+            this.tb_user.TextChanged += new EventHandler(this.tb_user_TextChanged);
             // 
             // comboODBC
             // 
@@ -1042,7 +1040,7 @@ namespace MaPSetup.GUI.PopUps
             this.comboODBC.Name = "comboODBC";
             this.comboODBC.Size = new Size(237, 21);
             this.comboODBC.TabIndex = 9;
-            this.comboODBC.SelectedIndexChanged += new EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.comboODBC.SelectedIndexChanged += new EventHandler(this.comboODBC_SelectedIndexChanged);
             // 
             // tbResult
             // 
@@ -1060,7 +1058,7 @@ namespace MaPSetup.GUI.PopUps
             this.tb_parms.Name = "tb_parms";
             this.tb_parms.Size = new Size(579, 20);
             this.tb_parms.TabIndex = 5;
-            this.tb_parms.TextChanged += new EventHandler(this.textBox3_TextChanged);
+            this.tb_parms.TextChanged += new EventHandler(this.tb_parms_TextChanged);
             // 
             // tb_database
             // 
@@ -1068,7 +1066,7 @@ namespace MaPSetup.GUI.PopUps
             this.tb_database.Name = "tb_database";
             this.tb_database.Size = new Size(579, 20);
             this.tb_database.TabIndex = 2;
-            this.tb_database.TextChanged += new EventHandler(this.textBox2_TextChanged);
+            this.tb_database.TextChanged += new EventHandler(this.tb_database_TextChanged);
             // 
             // tb_server
             // 
@@ -1076,7 +1074,7 @@ namespace MaPSetup.GUI.PopUps
             this.tb_server.Name = "tb_server";
             this.tb_server.Size = new Size(579, 20);
             this.tb_server.TabIndex = 1;
-            this.tb_server.TextChanged += new EventHandler(this.textBox1_TextChanged);
+            this.tb_server.TextChanged += new EventHandler(this.tb_server_TextChanged);
             // 
             // label5
             // 
