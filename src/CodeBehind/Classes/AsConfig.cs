@@ -82,8 +82,7 @@ namespace MaPSetup.CodeBehind.Classes
         /// </summary>
         public string BinPath()
         {
-            string bat = System.IO.Path.Combine(System.IO.Path.Combine(Path, Name), @"ASServer\bin\Release\AsServer.exe");
-            return bat;
+            return System.IO.Path.Combine(System.IO.Path.Combine(Path, Name), @"ASServer\bin\Release\AsServer.exe");
         }
 
         /// <summary>
@@ -146,9 +145,9 @@ namespace MaPSetup.CodeBehind.Classes
           
             // An instance found on disk is treated as an update by default.
             Akce = EAkce.Aktualizace;
-            string bat = System.IO.Path.Combine(path, @"ASServer\bin\Release\ASServer.exe.config");
+            string configPath = System.IO.Path.Combine(path, @"ASServer\bin\Release\ASServer.exe.config");
             XmlDocument doc = new XmlDocument();
-            doc.Load(bat);
+            doc.Load(configPath);
 
             // These are cleared first, so a throw below leaves no value from an earlier load.
             ConnectionString = null;
@@ -255,10 +254,10 @@ namespace MaPSetup.CodeBehind.Classes
         public void Save()
         {
             string PathToName = System.IO.Path.Combine(Path, Name); //   \test\ASServer
-            string bat = BinPath() + ".config";
+            string configPath = BinPath() + ".config";
 
             XmlDocument doc = new XmlDocument();
-            doc.Load(bat);
+            doc.Load(configPath);
 
             string provider = Provider;
 
@@ -270,7 +269,7 @@ namespace MaPSetup.CodeBehind.Classes
             }
             if (node_tmp == null)
             {
-                throw new Exception("Nenalezen element /configuration/connectionStrings/add[@name=\"default\"] v " + bat);
+                throw new Exception("Nenalezen element /configuration/connectionStrings/add[@name=\"default\"] v " + configPath);
             }
             node_tmp.Attributes["connectionString"].Value = ConnectionString;
             ((XmlElement)node_tmp).SetAttribute("providerName", provider);
@@ -335,7 +334,7 @@ namespace MaPSetup.CodeBehind.Classes
                 }
             }
 
-            doc.Save(bat);
+            doc.Save(configPath);
         }
 
         /// <summary>
@@ -463,11 +462,11 @@ namespace MaPSetup.CodeBehind.Classes
         public string GetAppSettingsValue(string key)
         {
             string ret = string.Empty;
-            string bat = BinPath() + ".config";
+            string configPath = BinPath() + ".config";
 
             var fileMap = new System.Configuration.ExeConfigurationFileMap()
             {
-                ExeConfigFilename = bat
+                ExeConfigFilename = configPath
             };
             var configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(fileMap,
                                     System.Configuration.ConfigurationUserLevel.None);

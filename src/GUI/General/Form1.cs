@@ -29,8 +29,8 @@ namespace MaPSetup.GUI.General
       cbAS.Text = "Aplikační server";
       // This runs after the captions are set, so the radio button width used is the one for the
       // new text. With the designer values (X 170, width 51) the label would land at X 234.
-      lblTK.Location = new System.Drawing.Point(cbTK.Location.X + cbTK.Size.Width + 13, cbTK.Location.Y + 2);
-      lblWK.Location = new System.Drawing.Point(cbWK.Location.X + cbWK.Size.Width + 13, cbWK.Location.Y + 2);
+      lblTK.Location = new System.Drawing.Point(cbTK.Location.X + cbTK.Size.Width + 13, cbTK.Location.Y + MpsGlobals.RbToLblVAlign);
+      lblWK.Location = new System.Drawing.Point(cbWK.Location.X + cbWK.Size.Width + 13, cbWK.Location.Y + MpsGlobals.RbToLblVAlign);
       Text = @"MaPSetup - Nabídka produktů - verze: " + Application.ProductVersion;
       if (MpsGlobals.IsAdministrator() == true)
       {

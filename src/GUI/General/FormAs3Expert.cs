@@ -172,7 +172,6 @@ namespace MaPSetup.GUI.General
 
         private void dgvTabulka_RowEnter(object sender, DataGridViewCellEventArgs e)
         {
-            int row = e.RowIndex;
             DataGridViewRowCollection drc = dgvTabulka.Rows;            // toto je RowEnter a ta kolekce se plni postupne tak se nesmi odcitat 1
             btnTest.Enabled = (drc.Count > 1);
         }
@@ -508,7 +507,7 @@ namespace MaPSetup.GUI.General
                     }
                 }
             } while (isUsed);
-            return "Instance-" + (i).ToString("D3");
+            return "Instance-" + i.ToString("D3");
         }
 
         /// <summary>
@@ -525,7 +524,7 @@ namespace MaPSetup.GUI.General
                 isUsed = false;
                 foreach (DataGridViewRow row in dgvTabulka.Rows)
                 {
-                    if (row.Cells["Port"].Value.ToString() == (i).ToString("D3"))
+                    if (row.Cells["Port"].Value.ToString() == i.ToString("D3"))
                     {
                         isUsed = true;
                     }
