@@ -22,7 +22,7 @@ namespace MaPSetup.CodeBehind.Classes
         public static String Code(String as_text, bool ab_code, int ai_algoritmus)
         {
             // Dekodovany text
-            string text1 = " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyzáÁäÄąĄčČćĆďĎéÉěĚëËęĘíÍĺĹľĽłŁňŇńŃóÓôÔöÖőŐŕŔřŘśŚšŠťŤúÚůŮüÜűŰýÝźŹžŽżŻ[\\]^_`{|}~§°×ß÷";
+            string ls_dekodovany = " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyzáÁäÄąĄčČćĆďĎéÉěĚëËęĘíÍĺĹľĽłŁňŇńŃóÓôÔöÖőŐŕŔřŘśŚšŠťŤúÚůŮüÜűŰýÝźŹžŽżŻ[\\]^_`{|}~§°×ß÷";
 
             int as_textlen;
             int li_datalen;
@@ -55,9 +55,7 @@ namespace MaPSetup.CodeBehind.Classes
                 if (ai_algoritmus > 13 && ai_algoritmus < 157)
                 {
                     li_1poz = (ai_algoritmus - 1) % 13 + 1;
-
-                    Decimal temp = ((ai_algoritmus - 1) / 13);
-                    li_2poz = Convert.ToInt32(Math.Truncate(temp));
+                    li_2poz = (ai_algoritmus - 1) / 13;
 
                 }
                 else if (ai_algoritmus == 0)
@@ -74,7 +72,7 @@ namespace MaPSetup.CodeBehind.Classes
                 for (int i = 1; i <= as_textlen; ++i)
                 {
                     c = as_text.Substring(i - 1, 1);
-                    li_datalen = text1.IndexOf(c);                     // ORD()
+                    li_datalen = ls_dekodovany.IndexOf(c);                     // ORD()
                     if (li_datalen < 0) return String.Empty;                  // HALT;
 
 
@@ -86,7 +84,7 @@ namespace MaPSetup.CodeBehind.Classes
                 if (ai_algoritmus == 0)
                 {
                     li_2poz = (li_2poz * 13) + li_1poz - 5;
-                    c = text1.Substring(li_2poz - 1, 1);
+                    c = ls_dekodovany.Substring(li_2poz - 1, 1);
                     ls_rslt = ls_rslt + c;
                 }
             }
@@ -99,8 +97,7 @@ namespace MaPSetup.CodeBehind.Classes
                 if (ai_algoritmus > 13 && ai_algoritmus < 157)
                 {
                     li_1poz = (ai_algoritmus - 1) % 13 + 1;
-                    Decimal temp = ((ai_algoritmus - 1) / 13);
-                    li_2poz = Convert.ToInt32(Math.Truncate(temp));
+                    li_2poz = (ai_algoritmus - 1) / 13;
                 }
                 else if (ai_algoritmus == 0)
                 {
@@ -108,10 +105,10 @@ namespace MaPSetup.CodeBehind.Classes
                     as_textlen--;
                     as_text = Left(as_text, as_textlen);
 
-                    li_2poz = text1.IndexOf(c) + 1 + 5;             // Prevod znaku na hodnotu
+                    li_2poz = ls_dekodovany.IndexOf(c) + 1 + 5;             // Prevod znaku na hodnotu
 
                     li_1poz = ((li_2poz - 1) % 13) + 1;                      // Prednastav.hodnota Prave_pozi
-                    li_2poz = Convert.ToInt32(Math.Truncate(Convert.ToDecimal((li_2poz - 1) / 13)));// Levy_pozice
+                    li_2poz = (li_2poz - 1) / 13;                            // Levy_pozice
                 }
                 else
                 {
@@ -124,7 +121,7 @@ namespace MaPSetup.CodeBehind.Classes
                     li_3poz = (li_3poz % 11) + 1;
                     c = as_text.Substring(i - 1, 1);
                     li_datalen = ls_text[li_3poz - 1].IndexOf(c, StringComparison.Ordinal) + 1; // ordinal: Mono's culture compare finds "s" in "ß"
-                    c = text1.Substring(li_datalen - 1, 1);
+                    c = ls_dekodovany.Substring(li_datalen - 1, 1);
                     ls_rslt = ls_rslt + c;
                 }
             }
@@ -148,20 +145,20 @@ namespace MaPSetup.CodeBehind.Classes
         public static String CodePassword(String inText, short minLength, short maxLength, bool ab_code)
         {
             if (inText == null) return null;
-            String all_text1;
-            String lowerA, lowerB, lowerC, lowerD, lowerE, lowerF, lowerG, lowerH, lowerI;
+            String all_chars;
+            String algA, algB, algC, algD, algE, algF, algG, algH, algI;
 
-            all_text1 = " abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTVWXYZ0123456789";
-            lowerA = "cd EFGHIJabKLMNOPQRSTVefghijklmnopqrstuvwxyz456789ABCDWXYZ0123";
-            lowerB = "ijklm nopqrstuvwxabcdefghyzABCDETVWXYZ0123456789FGHIJKLMNOPQRS";
-            lowerC = "tuvwxyzABCDEFGHIefghijklm nopabcVWXYZ0123456789dqrsJKLMNOPQRST";
-            lowerD = "nopqrstuvwxyzABCVWXYZ089DEFGHIJKabc d1234567efghijklmLMNOPQRST";
-            lowerE = "qrstu3456789abcdef ghvwxyzABCDEFGHIJKLMNOPQRSTVWXYZ012ijklmnop";
-            lowerF = "pqrstuvwxyzABCDEFGHIJKLMNOP QRSabcdefghijklmnoTVWX789YZ0123456";
-            lowerG = "uvwxyzABCDEFGHIJ KLMNabcdefghijklmnopqrstOPQTVWXYZ0123456789RS";
-            lowerH = "QRST VWXYZ0123456789jklmnopqrstuvwxyzABCDEFGHabcdefghiIJKLMNOP";
-            lowerI = "HIJKLMNOabcdeQRSTVWXYZ0123456789fghijklm nopqrstuvwxyzABCDEFGP";
-            String[] alg = { all_text1, lowerA, lowerB, lowerC, lowerD, lowerE, lowerF, lowerG, lowerH, lowerI };
+            all_chars = " abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTVWXYZ0123456789";
+            algA = "cd EFGHIJabKLMNOPQRSTVefghijklmnopqrstuvwxyz456789ABCDWXYZ0123";
+            algB = "ijklm nopqrstuvwxabcdefghyzABCDETVWXYZ0123456789FGHIJKLMNOPQRS";
+            algC = "tuvwxyzABCDEFGHIefghijklm nopabcVWXYZ0123456789dqrsJKLMNOPQRST";
+            algD = "nopqrstuvwxyzABCVWXYZ089DEFGHIJKabc d1234567efghijklmLMNOPQRST";
+            algE = "qrstu3456789abcdef ghvwxyzABCDEFGHIJKLMNOPQRSTVWXYZ012ijklmnop";
+            algF = "pqrstuvwxyzABCDEFGHIJKLMNOP QRSabcdefghijklmnoTVWX789YZ0123456";
+            algG = "uvwxyzABCDEFGHIJ KLMNabcdefghijklmnopqrstOPQTVWXYZ0123456789RS";
+            algH = "QRST VWXYZ0123456789jklmnopqrstuvwxyzABCDEFGHabcdefghiIJKLMNOP";
+            algI = "HIJKLMNOabcdeQRSTVWXYZ0123456789fghijklm nopqrstuvwxyzABCDEFGP";
+            String[] alg = { all_chars, algA, algB, algC, algD, algE, algF, algG, algH, algI };
 
             string text_out = string.Empty;
             bool linechange = true;
@@ -179,7 +176,7 @@ namespace MaPSetup.CodeBehind.Classes
 
 
                     Random rnd = new Random();
-                    int ll_randon = (int)rnd.Next(9) + 1;
+                    int ll_randon = rnd.Next(9) + 1;
 
                     for (int ll_num = 0; ll_num < ll_ltext; ++ll_num)
                     {
@@ -234,12 +231,12 @@ namespace MaPSetup.CodeBehind.Classes
                 {
                     bool NoU = false;
                     char[] head = inText.ToCharArray();
-                    long desA = (long)head[0] - 74;
+                    long desA = head[0] - 74;
                     if (desA < 1 || desA > alg.Length)
                     {
                         return "";
                     }
-                    long desB = (long)head[1] - 72;
+                    long desB = head[1] - 72;
                     for (long i = 2; i < desB; ++i)
                     {
                         char desC = head[(int)i];
