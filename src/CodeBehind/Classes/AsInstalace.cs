@@ -21,9 +21,7 @@ namespace MaPSetup.CodeBehind.Classes
             if (configs == null || configs.Count == 0 || configs.Count == 1) { return true; }
 
             string compare = configs[0].Path;
-            bool result = configs.TrueForAll(c => c.Path == compare);
-
-            return result;
+            return configs.TrueForAll(c => c.Path == compare);
         }
 
         /// <summary>

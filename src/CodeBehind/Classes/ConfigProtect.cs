@@ -18,7 +18,7 @@ namespace MaPSetup.CodeBehind.Classes
                 section.SectionInformation.RequirePermission = false; // Friendly for non-administrators users.
                 config.Save(ConfigurationSaveMode.Full);
 
-                Console.WriteLine("Sekce {0} je nyní chráněna přes {1}", section.SectionInformation.Name.ToString(), section.SectionInformation.ProtectionProvider.Name.ToString());
+                Console.WriteLine("Sekce {0} je nyní chráněna přes {1}", section.SectionInformation.Name, section.SectionInformation.ProtectionProvider.Name);
             }
         }
 
@@ -34,7 +34,7 @@ namespace MaPSetup.CodeBehind.Classes
                 section.SectionInformation.ForceSave = true;
                 config.Save(ConfigurationSaveMode.Full);
 
-                Console.WriteLine("Sekce {0} je nyní nechráněna", section.SectionInformation.Name.ToString());
+                Console.WriteLine("Sekce {0} je nyní nechráněna", section.SectionInformation.Name);
             }
         }
 

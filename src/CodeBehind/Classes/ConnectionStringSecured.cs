@@ -99,12 +99,12 @@ namespace MaPSetup.CodeBehind.Classes
             if (keyValues.ContainsKey("PWD"))
             {
                 key = "PWD";
-                password = keyValues[key].ToString();
+                password = keyValues[key];
             }
             if (keyValues.ContainsKey("Password")) 
             {
                 key = "Password";
-                password = keyValues[key].ToString(); 
+                password = keyValues[key]; 
             }
             password = DecodePassword(password);
             return password;

@@ -127,8 +127,7 @@ namespace MaPSetup.CodeBehind.Classes
                 if (val != null)
                     sb = sb.AppendLine(par + ": " + val);
 
-                string res = sb.ToString();
-                File.WriteAllText(filename, res);
+                File.WriteAllText(filename, sb.ToString());
                 return true;
             }
             catch (Exception e)
@@ -140,14 +139,12 @@ namespace MaPSetup.CodeBehind.Classes
 
         public static bool SetParam(EProdukt produkt, string param, string value)
         {
-            bool res = SaveToDisk(produkt, param, value);
-            return res;
+            return SaveToDisk(produkt, param, value);
         } // SetParam
 
         public static bool DeleteParam(EProdukt produkt, string param)
         {
-            bool res = SetParam(produkt, param, null);
-            return res;
+            return SetParam(produkt, param, null);
         } // DeleteParam
 
         /// <summary>

@@ -25,12 +25,12 @@ namespace MaPSetup.CodeBehind.Classes
                     WebClient wc1 = new WebClient();
                     string testUrl1 = Path.Combine(KsDownload.WebBaseUrl, testFile);
                     string destination = Path.Combine(Program.tempdir, testFile);
-                    var wpadress = new WebProxy(uri);
+                    var proxy = new WebProxy(uri);
                     if (requiresAuthentication)
                     {
-                        wpadress.Credentials = new NetworkCredential(username, password);
+                        proxy.Credentials = new NetworkCredential(username, password);
                     }
-                    wc1.Proxy = wpadress;
+                    wc1.Proxy = proxy;
                     wc1.DownloadFile(new Uri(testUrl1), destination);
                     result = true;
                 }
@@ -53,12 +53,12 @@ namespace MaPSetup.CodeBehind.Classes
                         WebClient wc2 = new WebClient();
                         string testUrl2 = Path.Combine(KsDownload.WebIpUrl, testFile);
                         string destination = Path.Combine(Program.tempdir, testFile);
-                        var wpadress = new WebProxy(uri);
+                        var proxy = new WebProxy(uri);
                         if (requiresAuthentication)
                         {
-                            wpadress.Credentials = new NetworkCredential(username, password);
+                            proxy.Credentials = new NetworkCredential(username, password);
                         }
-                        wc2.Proxy = wpadress;
+                        wc2.Proxy = proxy;
                         wc2.DownloadFile(new Uri(testUrl2), destination);
                         result = true;
                     }
@@ -94,24 +94,24 @@ namespace MaPSetup.CodeBehind.Classes
         {
             try
             {
-                var rk_pom = Registry.LocalMachine;
-                var s_pom = "SOFTWARE";
+                var root_key = Registry.LocalMachine;
+                var path = "SOFTWARE";
 
-                string pr_pom = null;
+                string encoded = null;
 
-                s_pom += "/AlriDor";
-                s_pom += "/MaP Setup";
+                path += "/AlriDor";
+                path += "/MaP Setup";
 
                 // ** Proxy Ukl **
-                pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PUR");
+                encoded = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: root_key, path: path, key: "PUR");
 
-                var uriString = Encryptor.Code(cutClean(pr_pom), false, 0);
+                var uriString = Encryptor.Code(cutClean(encoded), false, 0);
                 uri = new Uri(uriString);
 
                 // ** Proxy Pou **
-                pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PA");
+                encoded = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: root_key, path: path, key: "PA");
 
-                var requiresAuthenticationStr = Encryptor.Code(cutClean(pr_pom), false, 0);
+                var requiresAuthenticationStr = Encryptor.Code(cutClean(encoded), false, 0);
                 switch (requiresAuthenticationStr)
                 {
                     case "0":
@@ -127,14 +127,14 @@ namespace MaPSetup.CodeBehind.Classes
                 if (requiresAuthentication)
                 {
                     // ** Username **
-                    pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PUN");
+                    encoded = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: root_key, path: path, key: "PUN");
 
-                    username = Encryptor.Code(cutClean(pr_pom), false, 0);
+                    username = Encryptor.Code(cutClean(encoded), false, 0);
 
                     // ** Password **
-                    pr_pom = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: rk_pom, path: s_pom, key: "PPW");
+                    encoded = RegistrMaPSetup.GetValueFromRegistr(produkt: EProdukt.MaPSetup, root: root_key, path: path, key: "PPW");
 
-                    password = Encryptor.Code(cutClean(pr_pom), false, 0);
+                    password = Encryptor.Code(cutClean(encoded), false, 0);
                 }
 
                 return true;
@@ -148,9 +148,7 @@ namespace MaPSetup.CodeBehind.Classes
 
         private static String cutClean(String x)
         {
-            int xLength = x.Length;
-            String pom1 = x.Substring(3, xLength - 6);
-            return pom1;
+            return x.Substring(3, x.Length - 6);
         }
     }
 }

@@ -166,7 +166,6 @@ namespace MaPSetup.CodeBehind.Classes
             if (cilnode == null)
             {
                 ReplaceNode(vzor, nsmgr_vzor, cil, nsmgr_cil, node_path);
-                cilnode = cil.SelectSingleNode(node_path, nsmgr_cil);
                 return true;
             }
 
