@@ -259,8 +259,6 @@ namespace MaPSetup.CodeBehind.Classes
             XmlDocument doc = new XmlDocument();
             doc.Load(configPath);
 
-            string provider = Provider;
-
             var node_tmp = doc.SelectSingleNode("/configuration/connectionStrings/add[@name=\"default\"]");
             if (node_tmp == null)
             {
@@ -272,7 +270,7 @@ namespace MaPSetup.CodeBehind.Classes
                 throw new Exception("Nenalezen element /configuration/connectionStrings/add[@name=\"default\"] v " + configPath);
             }
             node_tmp.Attributes["connectionString"].Value = ConnectionString;
-            ((XmlElement)node_tmp).SetAttribute("providerName", provider);
+            ((XmlElement)node_tmp).SetAttribute("providerName", Provider);
 
             // The temp path is set to Path\Name\Temp only when the tempPath key exists with a
             // blank value. A value already there is kept.
